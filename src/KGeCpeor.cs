@@ -604,9 +604,11 @@ namespace KGeCpeorBD
             // The values are kept so InicializaServer can rebuild the same connection later.
             g_valueA = valueA;
             g_valueB = valueB;
-            // The previous proxy held in com is replaced, and later calls all go to the new
-            // channel.
-            com = new KactusDiscovery.ServiceWrapper<IKGeCpeorWCF>(valueA, valueB).Channel;
+            // Once the new channel is built, the previous proxy held in com is released as Dispose
+            // does and replaced, and later calls all go to the new channel.
+            IKGeCpeorWCF canal = new KactusDiscovery.ServiceWrapper<IKGeCpeorWCF>(valueA, valueB).Channel;
+            Dispose();
+            com = canal;
         }
         #endregion
 
@@ -619,7 +621,7 @@ namespace KGeCpeorBD
 
         /// <summary>
         /// A faulted channel has to be aborted, because Close on a faulted channel throws. Any
-        /// other state is closed normally.
+        /// other state is closed normally, and aborted when Close fails or times out.
         /// </summary>
         public void Dispose()
         {
@@ -635,7 +637,18 @@ namespace KGeCpeorBD
                 else
                 {
                     // Close the communication object. 
-                    ((System.ServiceModel.ICommunicationObject)com).Close();
+                    try
+                    {
+                        ((System.ServiceModel.ICommunicationObject)com).Close();
+                    }
+                    catch (System.ServiceModel.CommunicationException)
+                    {
+                        ((System.ServiceModel.IClientChannel)com).Abort();
+                    }
+                    catch (System.TimeoutException)
+                    {
+                        ((System.ServiceModel.IClientChannel)com).Abort();
+                    }
                 }
             }
         }

@@ -47,6 +47,10 @@ namespace AppServer
             ServiceHost host = new ServiceHost(typeof(ServidorAplicacion));
             // Mono's defaults let 10 sessions at a time in, too few for a server.
             host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 100, MaxConcurrentCalls = 100 });
+            // Under Mono each open session keeps a pool thread waiting for its next message. With the
+            // pool's default minimum, one thread a core, a new connection then waits for seconds and
+            // can be lost when it meets sessions being dropped.
+            ThreadPool.SetMinThreads(100, 100);
             ServiceWrapper<IKGeCpeorWCF>.AplicarTiposConocidos(host.AddServiceEndpoint(typeof(IKGeCpeorWCF),
                 new NetTcpBinding(SecurityMode.None), "net.tcp://127.0.0.1:" + puerto + "/" + ambiente).Contract);
             host.Open();

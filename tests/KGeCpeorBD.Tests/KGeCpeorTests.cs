@@ -36,22 +36,19 @@ namespace KGeCpeorBD.Tests
     }
 
     /// <summary>
-    /// Each test closes its clients at its end, as a COM client releases them: Mono's net.tcp
-    /// listener can lose a new connection while the stand-in drops idle sessions.
+    /// Each test has a stand-in of its own and closes its clients at its end, as a COM client
+    /// releases them: Mono's net.tcp listener can lose a new connection that it accepts while it
+    /// ends other sessions.
     /// </summary>
-    public class KGeCpeorTests : IClassFixture<ServidorDePrueba>, IDisposable
+    public class KGeCpeorTests : IDisposable
     {
-        readonly ServidorDePrueba servidor;
+        readonly ServidorDePrueba servidor = new ServidorDePrueba();
         readonly List<KGeCpeor> clientes = new List<KGeCpeor>();
-
-        public KGeCpeorTests(ServidorDePrueba servidor)
-        {
-            this.servidor = servidor;
-        }
 
         public void Dispose()
         {
             clientes.ForEach(cliente => cliente.Dispose());
+            servidor.Dispose();
         }
 
         KGeCpeor Nuevo()
