@@ -46,14 +46,14 @@ namespace KGeCpeorBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_ambiente;
+        string g_conexion;
 
         /// <summary>
         /// User-facing text returned for lost or timed-out connections. It is appended directly
         /// after the exception type name.
         /// </summary>
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         #region IAppServer Members
 
@@ -109,15 +109,15 @@ namespace KGeCpeorBD
             Params = Params is DBNull ? "" : Params;
             // The service expects an array. DBNull becomes { "" } and a single non-array value
             // such as 5 becomes { 5 }, while an existing object[] passes through as is.
-            object[] tmp = Params is object[] && !(Params is DBNull) ? (object[])Params : new object[] { Params };
+            object[] params_in = Params is object[] && !(Params is DBNull) ? (object[])Params : new object[] { Params };
 
             try
             {
-                object DatosIN = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref tmp, ref OwnerData);
+                object retval = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref params_in, ref OwnerData);
                 // The client always gets "" back in Params. Whatever the service wrote back into
-                // tmp is not copied to the caller.
+                // params_in is not copied to the caller.
                 Params = "";
-                return DatosIN;
+                return retval;
             }
             catch (FaultException exception)
             {
@@ -126,16 +126,16 @@ namespace KGeCpeorBD
             catch (System.ServiceModel.CommunicationException exception)
             {
                 InicializaServer();
-                object DatosIN = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref tmp, ref OwnerData);
+                object retval = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref params_in, ref OwnerData);
                 Params = "";
-                return DatosIN;
+                return retval;
             }
             catch (System.TimeoutException exception)
             {
                 InicializaServer();
-                object DatosIN = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref tmp, ref OwnerData);
+                object retval = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref params_in, ref OwnerData);
                 Params = "";
-                return DatosIN;
+                return retval;
             }
             catch (Exception exception)
             {
@@ -152,11 +152,11 @@ namespace KGeCpeorBD
 
             // This runs before the try, so a non-array, non-DBNull Data raises
             // InvalidCastException directly rather than a COMException. DBNull becomes { "" }.
-            object[] tmp = !(Data is DBNull) ? (object[])Data : new object[] { "" };
+            object[] data_in = !(Data is DBNull) ? (object[])Data : new object[] { "" };
 
             try
             {
-                return com.AS_DataRequest(ProviderName, tmp);
+                return com.AS_DataRequest(ProviderName, data_in);
             }
             catch (FaultException exception)
             {
@@ -165,11 +165,11 @@ namespace KGeCpeorBD
             catch (System.ServiceModel.CommunicationException exception)
             {
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, tmp);
+                return com.AS_DataRequest(ProviderName, data_in);
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exception)
             {
@@ -199,7 +199,7 @@ namespace KGeCpeorBD
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exception)
             {
@@ -228,7 +228,7 @@ namespace KGeCpeorBD
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exception)
             {
@@ -257,7 +257,7 @@ namespace KGeCpeorBD
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exception)
             {
@@ -286,7 +286,7 @@ namespace KGeCpeorBD
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exception)
             {
@@ -363,11 +363,11 @@ namespace KGeCpeorBD
             }
             catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch(Exception exception)
             {
@@ -391,11 +391,11 @@ namespace KGeCpeorBD
             }
             catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch(Exception exception)
             {
@@ -419,11 +419,11 @@ namespace KGeCpeorBD
             }
             catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch(Exception exception)
             {
@@ -452,11 +452,11 @@ namespace KGeCpeorBD
             }
             catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch(Exception exception)
             {
@@ -483,11 +483,11 @@ namespace KGeCpeorBD
             }
             catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch(Exception exception)
             {
@@ -512,11 +512,11 @@ namespace KGeCpeorBD
             }
             catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch(Exception exception)
             {
@@ -583,7 +583,7 @@ namespace KGeCpeorBD
         /// </summary>
         void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_ambiente, g_conexion);
             // ProgramLogin returns 0 instead of throwing on communication errors and timeouts. In
             // that case this check does not stop the caller's retry.
             int retValue = (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror));
@@ -602,8 +602,8 @@ namespace KGeCpeorBD
         public void Set_Appserver(string valueA, string valueB)
         {
             // The values are kept so InicializaServer can rebuild the same connection later.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_ambiente = valueA;
+            g_conexion = valueB;
             // Once the new channel is built, the previous proxy held in com is released as Dispose
             // does and replaced, and later calls all go to the new channel.
             IKGeCpeorWCF canal = new KactusDiscovery.ServiceWrapper<IKGeCpeorWCF>(valueA, valueB).Channel;
