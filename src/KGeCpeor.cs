@@ -67,10 +67,9 @@ namespace KGeCpeorBD
 
             try
             {
-                object retval = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // COM callers get DBNull.Value instead of a null reference when the server returns
                 // nothing.
-                return retval ?? DBNull.Value;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (FaultException exception)
             {
@@ -82,14 +81,12 @@ namespace KGeCpeorBD
             catch (System.ServiceModel.CommunicationException exception)
             {
                 InicializaServer();
-                object retval = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return retval ?? DBNull.Value;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (System.TimeoutException exception)
             {
                 InicializaServer();
-                object retval = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return retval ?? DBNull.Value;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }            
             catch(Exception exception)
             {
@@ -109,7 +106,7 @@ namespace KGeCpeorBD
             Params = Params is DBNull ? "" : Params;
             // The service expects an array. DBNull becomes { "" } and a single non-array value
             // such as 5 becomes { 5 }, while an existing object[] passes through as is.
-            object[] params_in = Params is object[] && !(Params is DBNull) ? (object[])Params : new object[] { Params };
+            object[] params_in = Params is object[] ? (object[])Params : new object[] { Params };
 
             try
             {
@@ -473,9 +470,7 @@ namespace KGeCpeorBD
             {
                 object[] data_in = (object[])pDataIN;
 
-                int error = this.com.GenerarRMT(data_in);
-
-                return error;
+                return this.com.GenerarRMT(data_in);
             }
             catch (FaultException exception)
             {
@@ -586,7 +581,7 @@ namespace KGeCpeorBD
             Set_Appserver(g_ambiente, g_conexion);
             // ProgramLogin returns 0 instead of throwing on communication errors and timeouts. In
             // that case this check does not stop the caller's retry.
-            int retValue = (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror));
+            int retValue = this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             // A result of 1 from the replayed login is raised as a COMException carrying the
             // server's error text.
             if (retValue == 1 ) 
@@ -625,7 +620,7 @@ namespace KGeCpeorBD
         /// </summary>
         public void Dispose()
         {
-            // Verify that the proxy varaible is not null. 
+            // Verify that the proxy variable is not null. 
             if (com != null)
             {
                 // Verify that the communication object is in a faulted state. 
